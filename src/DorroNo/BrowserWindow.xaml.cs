@@ -3,8 +3,6 @@ using IXVEVO.SupportFramework.Common;
 using IXVEVO.SupportFramework.Common.AppProperties;
 using IXVEVO.SupportFramework.Common.Utilities;
 using IXVEVO.SupportFramework.UI;
-using IXVEVO.SupportFramework.UI.Common;
-using DorroNo.ViewModel;
 using Microsoft.Win32;
 using System;
 using System.ComponentModel;

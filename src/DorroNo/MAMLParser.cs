@@ -8,7 +8,6 @@ using System.Windows;
 using IXVEVO.SupportFramework.Common.Utilities;
 using System.Xml.Linq;
 using System.IO;
-using IXVEVO.SupportFramework.UI.Controls.Background;
 using System.Xml.XPath;
 using System.Text.RegularExpressions;
 

@@ -8,7 +8,6 @@ using System.Management;
 using System.Reflection;
 using System.Web;
 using System.Windows;
-using HPDiagnosis.Core;
 using ContactTechnicalSupport;
 using ContactTechnicalSupport.Model;
 using System.Security.Cryptography;

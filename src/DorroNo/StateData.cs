@@ -4,8 +4,8 @@ using System.IO;
 using Microsoft.Win32;
 using System.Management;
 using IXVEVO.SupportFramework.Common;
-using IXVEVO.SupportFramework.Common.XMLFeed;
 using IXVEVO.SupportFramework.Common.Utilities;
+using IXVEVO.SupportFramework.Common.AppProperties;
 
 namespace DorroNo
 {

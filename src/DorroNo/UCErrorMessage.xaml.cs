@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using IXVEVO.SupportFramework.Common.Utilities;
 using IXVEVO.SupportFramework.Common.Security;
 using DorroNo.Commands;
-using IXVEVO.SupportFramework.UI.ViewModel;
 
 namespace DorroNo
 {

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Threading;
 using System.IO;
 using DorroNo.Commands;
-using IXVEVO.SupportFramework.UI.ViewModel;
 using IXVEVO.SupportFramework.UI.Controls;
 using IXVEVO.SupportFramework.Common.AppProperties;
 using System.Diagnostics;
@@ -104,7 +103,7 @@ namespace DorroNo
             {
                 _showHPNCLink = SupportAssistantCommon.IsHPMachine
                     && File.Exists(SupportAssistantCommon.MainAppPath + @"Resources\HPNetworkCheck\HPNetworkCheck.exe")
-                    && Validation.VerifyHPSignature(SupportAssistantCommon.MainAppPath + @"Resources\HPNetworkCheck\HPNetworkCheck.exe");
+                    && WinTrust.VerifyHPSignature(SupportAssistantCommon.MainAppPath + @"Resources\HPNetworkCheck\HPNetworkCheck.exe");
 
                 return _showHPNCLink;
             }
@@ -241,7 +240,7 @@ namespace DorroNo
         void LaunchHPNC()
         {
             if (File.Exists(SupportAssistantCommon.MainAppPath + @"Resources\HPNetworkCheck\HPNetworkCheck.exe")
-                && Validation.VerifyHPSignature(SupportAssistantCommon.MainAppPath + @"Resources\HPNetworkCheck\HPNetworkCheck.exe")
+                && WinTrust.VerifyHPSignature(SupportAssistantCommon.MainAppPath + @"Resources\HPNetworkCheck\HPNetworkCheck.exe")
                 && SupportAssistantCommon.IsHPMachine)
             {
                 //run HPNC

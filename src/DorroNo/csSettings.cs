@@ -7,10 +7,9 @@ using Microsoft.Win32;
 using Handler = System.EventHandler;
 using IOPath = System.IO.Path;
 using IXVEVO.SupportFramework;
-using IXVEVO.SupportFramework.Common.BusinessLogicService;
 using IXVEVO.SupportFramework.Common.AppProperties;
+using AppProperties = IXVEVO.SupportFramework.Common.AppProperties;
 using IXVEVO.SupportFramework.UI;
-using ga = IXVEVO.SupportFramework.GoogleAnalytics;
 
 
 namespace DorroNo
