@@ -21,6 +21,9 @@ namespace DorroNo.Tests
                 Assert.True(CurrentDevice.Instance.IsRemoteDevice);
                 Assert.Equal("X7Q12AV#ABA", CurrentDevice.Instance.ProductNumber);
 
+                CurrentDevice.Instance.SN = "UNTRACKED";
+                Assert.False(CurrentDevice.Instance.IsRemoteDevice);
+
                 CurrentDevice.Instance.SN = null;
                 Assert.True(CurrentDevice.Instance.IsCurrentPC);
                 Assert.False(CurrentDevice.Instance.IsRemoteDevice);

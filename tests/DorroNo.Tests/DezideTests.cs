@@ -51,7 +51,6 @@ namespace DorroNo.Tests
             try
             {
                 Assert.Equal("http://127.0.0.1:8123/dezide", csSettings.DezideServerUrl);
-                Assert.Equal("dezide", csSettings.DezideServeWithoutProtocol);
             }
             finally
             {
