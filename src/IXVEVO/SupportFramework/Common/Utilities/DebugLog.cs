@@ -24,6 +24,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
         private static readonly object _locker = new object();
         private static int _indentLevel = 0;
         private static bool? _isDebug;
+        private static readonly string _logFilePath = Path.Combine(Path.GetTempPath(), "DorroNo.log");
 
         /// <summary>
         /// True when HPSATest's Debug value is 1 or True
@@ -51,17 +52,6 @@ namespace IXVEVO.SupportFramework.Common.Utilities
             }
         }
 
-        /// <summary>
-        /// The log file, in the temp folder
-        /// </summary>
-        public static string LogFilePath
-        {
-            get
-            {
-                return Path.Combine(Path.GetTempPath(), "DorroNo.log");
-            }
-        }
-
         public static void LogDebugMessage(string message)
         {
             LogDebugMessage(message, IndentType.NoChange);
@@ -83,7 +73,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                     }
 
                     string indent = indentType == IndentType.None ? string.Empty : new string(' ', _indentLevel * 4);
-                    File.AppendAllText(LogFilePath, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + indent + message + Environment.NewLine);
+                    File.AppendAllText(_logFilePath, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + indent + message + Environment.NewLine);
 
                     if (indentType == IndentType.Indent)
                     {
