@@ -1,4 +1,3 @@
-using DorroNo;
 using Xunit;
 
 namespace DorroNo.Tests
