@@ -1,17 +1,19 @@
 using System;
 using System.Windows;
 using IXVEVO.SupportFramework.Common.AppProperties;
+using IXVEVO.SupportFramework.Common.Utilities;
 
 namespace DorroNo
 {
     /// <summary>
-    /// The program: takes its key=value arguments into Properties, chooses the device, then shows MainWindow
+    /// The program: resolves the framework assembly, takes its key=value arguments into Properties, chooses the device, then shows MainWindow
     /// </summary>
     public partial class App : Application
     {
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            CommonAssemblyLoader.Initialize(new[] { "HP.SupportFramework.UI.dll" });
 
             foreach (string arg in e.Args)
             {

@@ -58,7 +58,7 @@ namespace DorroNo
             SizeChanged += (s, args) => _browser.OnSizeLocationChanged();
             LocationChanged += (s, args) => _browser.OnSizeLocationChanged();
             StateChanged += (s, args) => _browser.OnMaximize();
-            Closed += (s, args) => { if (_topicID == "online") { S3DownloadHelper.Instance.SendIISReport(); } };
+            Closed += (s, args) => { if (!string.IsNullOrEmpty(_topicID)) { S3DownloadHelper.Instance.SendIISReport(); } };
             ShowContent();
         }
 
