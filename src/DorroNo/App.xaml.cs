@@ -1,4 +1,3 @@
-using System;
 using System.Windows;
 using IXVEVO.SupportFramework.Common.AppProperties;
 using IXVEVO.SupportFramework.Common.Utilities;
