@@ -195,7 +195,9 @@ namespace DorroNo
             if (_mainWin.IsVisible)
             {
                 Owner = _mainWin;
+                winScaleTransform = (ScaleTransform)_mainWin.resourceWindow.FindName("ContentScaleTransform");
                 Show();
+                OnSizeLocationChanged();
             }
         }
         #endregion
@@ -368,6 +370,7 @@ namespace DorroNo
                                     if (wsdRegKey != null)
                                     {
                                         value = (string)wsdRegKey.GetValue("WSD", "");
+                                        wsdRegKey.Close();
                                     }
                                     else
                                     {
@@ -379,6 +382,7 @@ namespace DorroNo
                                     if (wedRegKey != null)
                                     {
                                         value = (string)wedRegKey.GetValue("WED", "");
+                                        wedRegKey.Close();
                                     }
                                     else
                                     {
@@ -390,6 +394,7 @@ namespace DorroNo
                                     if (cedRegKey != null)
                                     {
                                         value = (string)cedRegKey.GetValue("CED", "");
+                                        cedRegKey.Close();
                                     }
                                     else
                                     {
@@ -401,6 +406,7 @@ namespace DorroNo
                                     if (bodRegKey != null)
                                     {
                                         value = (string)bodRegKey.GetValue("Born_On_Date", "");
+                                        bodRegKey.Close();
                                     }
                                     else
                                     {
@@ -415,6 +421,7 @@ namespace DorroNo
                                     if (testMode != null)
                                     {
                                         value = (string)testMode.GetValue("TestMode", "False");
+                                        testMode.Close();
                                     }
                                     else
                                     {
@@ -438,7 +445,7 @@ namespace DorroNo
                                     value = strValue;
                                     break;
                                 case "eosdate":
-                                    if (Convert.ToInt32(SupportAssistantCommon.ApplicationVersion.Substring(0, 1)) >= 8)
+                                    if (Convert.ToInt32(SupportAssistantCommon.ApplicationVersion.Split('.')[0]) >= 8)
                                     {
                                         value = this.GetParaValue(this.SerialNumber, "EOSDate", "");
                                     }
@@ -550,7 +557,7 @@ namespace DorroNo
                                     break;
                             }
 
-                            if (customAtr.ToString() != "Execute")
+                            if (customAtr.ToString().ToLower() != "execute")
                             {
                                 if (tag == "input")
                                 {
@@ -594,6 +601,7 @@ namespace DorroNo
                         if (keyW != null)
                         {
                             string strByteW = (string)keyW.GetValue("welcome", "");
+                            keyW.Close();
                             if (String.Compare(strByteW, "True", true) == 0)
                             {
                                 element.SetAttribute("checked", strByteW);
@@ -992,6 +1000,7 @@ namespace DorroNo
                         value = valueInLocalMachine;
                         return value;
                     }
+                    paraRegKey.Close();
                 }
 
                 paraRegKey = Registry.CurrentUser.OpenSubKey("Software\\MellaDor\\HPSF\\Devices\\" + serialNumber);

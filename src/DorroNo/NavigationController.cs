@@ -114,7 +114,6 @@ namespace DorroNo
             {
                 sBack.Pop();
                 sBack.Push(newURI);
-                sCurrent = newURI;
             }
             else
             {

@@ -55,6 +55,7 @@ namespace DorroNo
                     if (null != baseKey)
                     {
                         s3ServerUrl = (string)baseKey.GetValue("MessageServer", "");
+                        baseKey.Close();
                     }
 
                     if (string.IsNullOrEmpty(s3ServerUrl))
@@ -149,15 +150,16 @@ namespace DorroNo
 
                     if (isDownloadSuccess)
                     {
-                        WebClient myWebClient = new WebClient();
-
-                        if (DebugLog.IsDebug)
+                        using (WebClient myWebClient = new WebClient())
                         {
-                            DebugLog.LogDebugMessage("S3DownloadHelper: DownloadFileFromS3: 3 Current Time: " + DateTime.Now.Ticks.ToString(), DebugLog.IndentType.None);
-                        }
+                            if (DebugLog.IsDebug)
+                            {
+                                DebugLog.LogDebugMessage("S3DownloadHelper: DownloadFileFromS3: 3 Current Time: " + DateTime.Now.Ticks.ToString(), DebugLog.IndentType.None);
+                            }
 
-                        //download cab file from S3
-                        myWebClient.DownloadFile(fileUrl, targetFilePath);
+                            //download cab file from S3
+                            myWebClient.DownloadFile(fileUrl, targetFilePath);
+                        }
 
                         if (DebugLog.IsDebug)
                         {
@@ -168,6 +170,7 @@ namespace DorroNo
             }
             catch (Exception ex)
             {
+                isDownloadSuccess = false;
                 if (DebugLog.IsDebug)
                 {
                     DebugLog.LogDebugMessage("S3CabHelper::DownloadCabFromS3: error is " + ex.Message, DebugLog.IndentType.None);
@@ -189,6 +192,7 @@ namespace DorroNo
                     {
                         _onlineMsgTimeOut = 15000;
                     }
+                    baseKey.Close();
                 }
                 return _onlineMsgTimeOut;
             }
@@ -503,6 +507,7 @@ namespace DorroNo
                     if (_DNSTime > 0)
                         _DNSTime = -_DNSTime;
                 }
+                response.Close();
             }
             catch (WebException ex)
             {
@@ -533,10 +538,15 @@ namespace DorroNo
                 if (null != baseKey)
                 {
                     String telemetryOptin = baseKey.GetValue("CIPOptin", "").ToString();
+                    baseKey.Close();
                     if (String.Compare(telemetryOptin, "0") == 0)
                     {
                         RegistryKey timeData = Registry.LocalMachine.OpenSubKey(@"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\HPHC");
-                        String timeTemp = timeData.GetValue("Install", "").ToString();
+                        String timeTemp = timeData != null ? timeData.GetValue("Install", "").ToString() : "";
+                        if (timeData != null)
+                        {
+                            timeData.Close();
+                        }
                         if (timeTemp != "1" && timeTemp != "2" && timeTemp != "3")
                         {
                             return;
@@ -690,7 +700,8 @@ namespace DorroNo
                 string DNSTime_1 = _DNSTime.ToString();
 
                 reportContent = string.Format("?Pn={0}&Pl={1}&Pg={2}&Cc={3}&Lc={4}&Uuid={5}&Hpsa={6}&Viewer={7}&OS={8}&Name={9}&Result={10}&Time={11}&DNSTime={12}&Attempt={13}",
-                    HttpUtility.UrlEncode(Pn), Pl, Pg, Cc, Lc, Uuid, Hpsa, Viewer, OS, Name, Result, Time, DNSTime_1, Attempt.ToString());
+                    HttpUtility.UrlEncode(Pn), HttpUtility.UrlEncode(Pl), HttpUtility.UrlEncode(Pg), HttpUtility.UrlEncode(Cc), HttpUtility.UrlEncode(Lc), HttpUtility.UrlEncode(Uuid),
+                    HttpUtility.UrlEncode(Hpsa), HttpUtility.UrlEncode(Viewer), HttpUtility.UrlEncode(OS), HttpUtility.UrlEncode(Name), HttpUtility.UrlEncode(Result), Time, DNSTime_1, Attempt.ToString());
 
                 if (!string.IsNullOrEmpty(ErrorText))
                 {

@@ -114,11 +114,12 @@ namespace DorroNo
             {
                 try
                 {
-                    RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\MellaDor\HPSF\Dezide");
-
-                    if (key != null)
+                    using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\MellaDor\HPSF\Dezide"))
                     {
-                        return (int)key.GetValue("sessionnumber", -1);
+                        if (key != null)
+                        {
+                            return (int)key.GetValue("sessionnumber", -1);
+                        }
                     }
 
                     return -1;
@@ -143,8 +144,7 @@ namespace DorroNo
         {
             try
             {
-                UploadStataData();
-                return true;
+                return UploadStataData();
             }
             catch
             {
@@ -162,16 +162,17 @@ namespace DorroNo
 
                 if (regKey == null)
                 {
-                    Registry.CurrentUser.CreateSubKey(@"Software\MellaDor\HPSF\Dezide");
+                    Registry.CurrentUser.CreateSubKey(@"Software\MellaDor\HPSF\Dezide").Close();
                     regKey = Registry.CurrentUser.OpenSubKey(@"Software\MellaDor\HPSF\Dezide", true);
                 }
 
                 regKey.SetValue(key, value);
+                regKey.Close();
             }
             catch { }
         }
 
-        private void UploadStataData()
+        private bool UploadStataData()
         {
             string url = csSettings.DezideServerUrl + "/internal/api/dcsession/addparameters.xml?dcsession=" + (string)System.Windows.Application.Current.Properties["dezideDCSessionID"];
             url += "&HpsaVersion=" + System.Web.HttpUtility.UrlEncode(_pcData.HpsaVersion);
@@ -208,7 +209,7 @@ namespace DorroNo
             url += "&RcvrMedia=" + System.Web.HttpUtility.UrlEncode(_pcData.RcvrMedia);
             url += "&RcvrPart=" + System.Web.HttpUtility.UrlEncode(_pcData.RcvrPart);
 
-            UploadParameter(url);
+            return UploadParameter(url);
         }
 
         internal bool UploadParameter(string url)
@@ -236,14 +237,18 @@ namespace DorroNo
             try
             {
                 string osVersion = System.Environment.OSVersion.Version.Major.ToString() + "." + System.Environment.OSVersion.Version.Minor.ToString() + ".";
-                ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
                 string skuStr = "";
                 string arch = "";
 
-                foreach (ManagementObject obj in search.Get())
+                using (ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem"))
+                using (ManagementObjectCollection results = search.Get())
                 {
-                    skuStr = obj["OperatingSystemSKU"].ToString() + ".";
-                    arch = obj["OSArchitecture"].ToString();
+                    foreach (ManagementObject obj in results)
+                    {
+                        skuStr = obj["OperatingSystemSKU"].ToString() + ".";
+                        arch = obj["OSArchitecture"].ToString();
+                        obj.Dispose();
+                    }
                 }
 
                 osVersion += skuStr;

@@ -28,6 +28,7 @@ namespace DorroNo.Tests
 
             navigator.ReplaceBackUri("x");
             Assert.Equal("x", navigator.GetBackUri());
+            Assert.Equal("d", navigator.GetForwardUri());
         }
     }
 }

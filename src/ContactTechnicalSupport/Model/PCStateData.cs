@@ -158,7 +158,7 @@ namespace ContactTechnicalSupport.Model
                     }
                 }
 
-                if (major >= 8 && minor >= 5)
+                if (major > 8 || (major == 8 && minor >= 5))
                 {
                     hasNick = true;
                 }
@@ -197,6 +197,7 @@ namespace ContactTechnicalSupport.Model
                     {
                         sb.Append(Getdiags(""));
                     }
+                    registryKeyType.Close();
                 }
             }
             if (DebugLog.IsDebug)
@@ -234,11 +235,19 @@ namespace ContactTechnicalSupport.Model
                                     DebugLog.LogDebugMessage("In Get all diags, current: " + subkeys[i] + " Time: " + DateTime.Now.ToLongTimeString());
                                 }
                             }
+                            if (registry11 != null)
+                            {
+                                registry11.Close();
+                            }
                         }
                     }
                 }
                 string registryPath2 = @"Software\" + Set64BitPath() + @"MellaDor\HPActiveSupport\Devices";
 
+                if (registryKeyPath1 != null)
+                {
+                    registryKeyPath1.Close();
+                }
                 registryKeyPath1 = Registry.LocalMachine.OpenSubKey(registryPath2);
 
                 if (registryKeyPath1 != null)
@@ -280,6 +289,10 @@ namespace ContactTechnicalSupport.Model
                                         DebugLog.LogDebugMessage("In Get all diags, current: " + subkeys[i] + " Time: " + DateTime.Now.ToLongTimeString());
                                     }
                                 }
+                            }
+                            if (registry1 != null)
+                            {
+                                registry1.Close();
                             }
                         }
                     }
@@ -356,7 +369,7 @@ namespace ContactTechnicalSupport.Model
                     }
                 }
                 System.Collections.IList diags = null;
-                if (major >= 8 && minor >= 4)
+                if (major > 8 || (major == 8 && minor >= 4))
                 {
                     //get the productType by serialnumber
                     var productType = this.GetProductType(SerialNumber);
@@ -553,7 +566,10 @@ namespace ContactTechnicalSupport.Model
                         {
                             if (t.ToLower() == SerialNumber.ToLower())
                             {
-                                productType = registryKey.OpenSubKey(t).GetValue("ProductType", "1").ToString().Trim();
+                                using (RegistryKey deviceKey = registryKey.OpenSubKey(t))
+                                {
+                                    productType = deviceKey.GetValue("ProductType", "1").ToString().Trim();
+                                }
                             }
                         }
                     }
@@ -563,6 +579,10 @@ namespace ContactTechnicalSupport.Model
                 if (string.IsNullOrEmpty(productType))
                 {
                     registryPath = @"Software\" + Set64BitPath() + @"MellaDor\HPActiveSupport\Devices";
+                    if (registryKey != null)
+                    {
+                        registryKey.Close();
+                    }
                     registryKey = Registry.LocalMachine.OpenSubKey(registryPath);
                     if (registryKey != null)
                     {
@@ -580,7 +600,10 @@ namespace ContactTechnicalSupport.Model
                                 {
                                     if (t.ToLower() == SerialNumber.ToLower())
                                     {
-                                        productType = registryKey.OpenSubKey(t).GetValue("ProductType", "1").ToString().Trim();
+                                        using (RegistryKey deviceKey = registryKey.OpenSubKey(t))
+                                        {
+                                            productType = deviceKey.GetValue("ProductType", "1").ToString().Trim();
+                                        }
                                     }
                                 }
                             }
@@ -1370,6 +1393,7 @@ namespace ContactTechnicalSupport.Model
                 if (key != null)
                 {
                     oid = (string)key.GetValue("ProductOID", "");
+                    key.Close();
                     if (!string.IsNullOrEmpty(oid) && Regex.IsMatch(oid, @"^[0-9]+$"))
                     {
                         return oid;
@@ -1380,6 +1404,7 @@ namespace ContactTechnicalSupport.Model
                 if (key != null)
                 {
                     oid = (string)key.GetValue("ProductNameOid", "");
+                    key.Close();
                     if (!string.IsNullOrEmpty(oid) && Regex.IsMatch(oid, @"^[0-9]+$"))
                     {
                         return oid;
@@ -1400,6 +1425,7 @@ namespace ContactTechnicalSupport.Model
                 if (registryKeyPath != null)
                 {
                     sn = (string)registryKeyPath.GetValue("SerialNumber", string.Empty);
+                    registryKeyPath.Close();
                 }
             }
             catch (Exception e)
@@ -1426,6 +1452,7 @@ namespace ContactTechnicalSupport.Model
                     if (key != null)
                     {
                         oid = (string)key.GetValue("ProductOID", "");
+                        key.Close();
                         if (!string.IsNullOrEmpty(oid) && Regex.IsMatch(oid, @"^[0-9]+$"))
                         {
                             return oid;
@@ -1436,6 +1463,7 @@ namespace ContactTechnicalSupport.Model
                     if (key != null)
                     {
                         oid = (string)key.GetValue("ProductNameOid", "");
+                        key.Close();
                         if (!string.IsNullOrEmpty(oid) && Regex.IsMatch(oid, @"^[0-9]+$"))
                         {
                             return oid;
@@ -1490,16 +1518,18 @@ namespace ContactTechnicalSupport.Model
         {
             get
             {
-                RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + @"MellaDor\HPActiveSupport\HPSF\Warranty");
-                if (key != null)
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + @"MellaDor\HPActiveSupport\HPSF\Warranty"))
                 {
-                    string wed = (string)key.GetValue("WED", "");
-                    if (!string.IsNullOrEmpty(wed) && Regex.IsMatch(wed, @"^[0-9]+$"))
+                    if (key != null)
                     {
-                        string wsd = (string)key.GetValue("WSD", "");
-                        if (Regex.IsMatch(wsd, @"^[0-9]+$"))
+                        string wed = (string)key.GetValue("WED", "");
+                        if (!string.IsNullOrEmpty(wed) && Regex.IsMatch(wed, @"^[0-9]+$"))
                         {
-                            return wsd;
+                            string wsd = (string)key.GetValue("WSD", "");
+                            if (Regex.IsMatch(wsd, @"^[0-9]+$"))
+                            {
+                                return wsd;
+                            }
                         }
                     }
                 }
@@ -1781,6 +1811,7 @@ namespace ContactTechnicalSupport.Model
                 if (key != null)
                 {
                     object value = key.GetValue("State");
+                    key.Close();
                     if (value != null && (int)value == 1)
                     {
                         return "1";
@@ -1834,7 +1865,7 @@ namespace ContactTechnicalSupport.Model
                             mFree += d.TotalFreeSpace;
                         }
                     }
-                    long usage = mMax != 0 ? mFree * 100 / mMax : 0;
+                    long usage = mMax != 0 ? (mMax - mFree) * 100 / mMax : 0;
 
 
                     string[] suffix = { "B", "KB", "MB", "GB", "TB" };
@@ -2118,6 +2149,7 @@ namespace ContactTechnicalSupport.Model
                     sb.Append("|guidetitle" + j.ToString() + "+" + value2);
                 }
             }
+            key.Close();
             return sb.ToString();
         }
 
@@ -2125,10 +2157,12 @@ namespace ContactTechnicalSupport.Model
         {
             get
             {
-                RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\MellaDor\HPSF\Dezide");
-                if (key != null)
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\MellaDor\HPSF\Dezide"))
                 {
-                    return (int)key.GetValue("sessionnumber", -1);
+                    if (key != null)
+                    {
+                        return (int)key.GetValue("sessionnumber", -1);
+                    }
                 }
                 return -1;
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using IXVEVO.SupportFramework.Common.Utilities;
@@ -94,10 +95,12 @@ namespace IXVEVO.SupportFramework.Common.Security
                         DebugLog.LogDebugMessage("sCert: " + sCert);
                     }
 
-                    if (sCert.ToLowerInvariant().Contains("o=velvito-calmelix")
-                        || sCert.ToLowerInvariant().Contains("cn=velvito calmelix")
-                        || ((sCert.ToLowerInvariant().Contains("o=hp inc.,") && sCert.ToLowerInvariant().Contains("cn=hp inc.,"))
-                        || (sCert.ToLowerInvariant().Contains("o=hp inc,") && sCert.ToLowerInvariant().Contains("cn=hp inc,"))))
+                    // compare whole fields of the subject, one a line, so that a field's value can't stand for another field
+                    string[] fields = new X509Certificate2(x509Cert).SubjectName.Decode(X500DistinguishedNameFlags.UseNewLines).ToLowerInvariant().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                    if (fields.Any(f => f.StartsWith("o=velvito-calmelix"))
+                        || fields.Any(f => f.StartsWith("cn=velvito calmelix"))
+                        || ((fields.Contains("o=hp inc.") && fields.Contains("cn=hp inc."))
+                        || (fields.Contains("o=hp inc") && fields.Contains("cn=hp inc"))))
                     {
                         return true;
                     }
@@ -156,11 +159,13 @@ namespace IXVEVO.SupportFramework.Common.Security
                         DebugLog.LogDebugMessage("sCert: " + sCert);
                     }
 
-                    if (sCert.ToLowerInvariant().Contains("o=velvito-calmelix")
-                        || sCert.ToLowerInvariant().Contains("cn=velvito calmelix")
-                        || ((sCert.ToLowerInvariant().Contains("o=hp inc.,") && sCert.ToLowerInvariant().Contains("cn=hp inc.,"))
-                        || (sCert.ToLowerInvariant().Contains("o=hp inc,") && sCert.ToLowerInvariant().Contains("cn=hp inc,"))
-                        || (sCert.ToLowerInvariant().Contains("o=microsoft corporation") && sCert.ToLowerInvariant().Contains("cn=microsoft corporation"))))
+                    // compare whole fields of the subject, one a line, so that a field's value can't stand for another field
+                    string[] fields = new X509Certificate2(x509Cert).SubjectName.Decode(X500DistinguishedNameFlags.UseNewLines).ToLowerInvariant().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                    if (fields.Any(f => f.StartsWith("o=velvito-calmelix"))
+                        || fields.Any(f => f.StartsWith("cn=velvito calmelix"))
+                        || ((fields.Contains("o=hp inc.") && fields.Contains("cn=hp inc."))
+                        || (fields.Contains("o=hp inc") && fields.Contains("cn=hp inc"))
+                        || (fields.Any(f => f.StartsWith("o=microsoft corporation")) && fields.Any(f => f.StartsWith("cn=microsoft corporation")))))
                     {
                         return true;
                     }

@@ -21,7 +21,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 {
                     foreach (var assembly in assemblyList)
                     {
-                        if (filepath.EndsWith(assembly))
+                        if (Path.GetFileName(filepath) == assembly)
                         {
                             hpsfAssemblyFiles.Add(filepath);
                             break;

@@ -166,7 +166,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 {
                     argsArray = new Object[0];
                 }
-                else if (args.GetType().BaseType.Name == "Array")
+                else if (args is object[])
                 {
                     argsArray = (object[])args;
                     methodParamTypes = new Type[argsArray.Length];
@@ -186,8 +186,12 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 else
                 {
                     argsArray = new Object[] { args };
+                    methodParamTypes = new Type[] { args.GetType() };
                 }
-                LastParameterSet.Add(Thread.CurrentThread.ManagedThreadId, argsArray);
+                lock (LastParameterSet)
+                {
+                    LastParameterSet.Add(Thread.CurrentThread.ManagedThreadId, argsArray);
+                }
 
                 string memberKey = assemblyName + "_" + className + "_" + memberName + "_" + methodParamTypes.Length;
                 lock (ClassReferences)

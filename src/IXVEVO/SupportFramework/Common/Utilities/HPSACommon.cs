@@ -58,6 +58,15 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                     m_IsHPSA9OrHigher = new Version(strVersionNumber) >= new Version("9.0.0.0"); ;
                     m_IsHPSA8 = !m_IsHPSA9OrHigher && new Version(strVersionNumber) >= new Version("8.0.0.0");
                 }
+
+                if (null != subRegKey)
+                {
+                    subRegKey.Close();
+                }
+                if (null != regKey)
+                {
+                    regKey.Close();
+                }
             }
             catch { }
         }
