@@ -542,9 +542,10 @@ namespace DorroNo
                     if (String.Compare(telemetryOptin, "0") == 0)
                     {
                         RegistryKey timeData = Registry.LocalMachine.OpenSubKey(@"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\HPHC");
-                        String timeTemp = timeData != null ? timeData.GetValue("Install", "").ToString() : "";
+                        String timeTemp = "";
                         if (timeData != null)
                         {
+                            timeTemp = timeData.GetValue("Install", "").ToString();
                             timeData.Close();
                         }
                         if (timeTemp != "1" && timeTemp != "2" && timeTemp != "3")

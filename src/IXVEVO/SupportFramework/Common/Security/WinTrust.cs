@@ -95,7 +95,7 @@ namespace IXVEVO.SupportFramework.Common.Security
                         DebugLog.LogDebugMessage("sCert: " + sCert);
                     }
 
-                    // compare whole fields of the subject, one a line, so that a field's value can't stand for another field
+                    // compare whole fields of the subject (one per line), so that text inside one field's value can't pass for another field
                     string[] fields = new X509Certificate2(x509Cert).SubjectName.Decode(X500DistinguishedNameFlags.UseNewLines).ToLowerInvariant().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                     if (fields.Any(f => f.StartsWith("o=velvito-calmelix"))
                         || fields.Any(f => f.StartsWith("cn=velvito calmelix"))
@@ -159,7 +159,7 @@ namespace IXVEVO.SupportFramework.Common.Security
                         DebugLog.LogDebugMessage("sCert: " + sCert);
                     }
 
-                    // compare whole fields of the subject, one a line, so that a field's value can't stand for another field
+                    // compare whole fields of the subject (one per line), so that text inside one field's value can't pass for another field
                     string[] fields = new X509Certificate2(x509Cert).SubjectName.Decode(X500DistinguishedNameFlags.UseNewLines).ToLowerInvariant().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                     if (fields.Any(f => f.StartsWith("o=velvito-calmelix"))
                         || fields.Any(f => f.StartsWith("cn=velvito calmelix"))
