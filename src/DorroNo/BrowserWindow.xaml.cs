@@ -216,7 +216,7 @@ namespace DorroNo
                 BannerText.Text = string.Format(Translation.GetDefectCodeTranslationFor("DorroNo_OnlineMessageBanner"), GetParaValue(this.SerialNumber, "ProductName", ""));
 
                 Storyboard loadAnimationStoryboard = TryFindResource("LoadAnimation") as Storyboard;
-                if (loadAnimationStoryboard != null) //G-3, resource not found
+                if (loadAnimationStoryboard != null) // resource not found
                 {
                     loadAnimationStoryboard.Begin(this.DropDownBar, true);
                 }
@@ -252,7 +252,7 @@ namespace DorroNo
                 System.Windows.Forms.HtmlElementCollection elements = contentDocument.GetElementsByTagName("title");
                 if (elements != null && elements.Count > 0)
                 {
-                    System.Windows.Forms.HtmlElement e3 = elements[0];
+                    System.Windows.Forms.HtmlElement titleElement = elements[0];
 
                     if ((String)Application.Current.Properties["topicID"] == "online" && S3DownloadHelper.Instance.Result == "1")
                     {
@@ -267,7 +267,7 @@ namespace DorroNo
                     }
                     else
                     {
-                        _mainWin.ResourceTitle = HttpUtility.HtmlDecode(e3.InnerText); 
+                        _mainWin.ResourceTitle = HttpUtility.HtmlDecode(titleElement.InnerText); 
                     }
                 }
             }
