@@ -38,24 +38,23 @@ namespace DorroNo
                 string snHealVersion = sd.GetNanoHealVersion();
                 string osVersion = sd.GetOSVersion();
                 string ts = (string)Application.Current.Properties["SHKey"];
-                string fb = feedbackOption;
 
                 if (DebugLog.IsDebug)
                 {
                     DebugLog.LogDebugMessage("original pn is: " + pn);
                 }
 
-                int productNumberLenght = (pn.IndexOf('#'));
+                int hashIndex = pn.IndexOf('#');
 
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage("productNumberLenght: " + productNumberLenght.ToString());
+                    DebugLog.LogDebugMessage("hashIndex: " + hashIndex.ToString());
                 }
-                pn = (productNumberLenght > 0) ? pn.Substring(0, pn.IndexOf('#')) : pn;
+                pn = (hashIndex > 0) ? pn.Substring(0, hashIndex) : pn;
                 pn = (pn.Length > 10) ? pn.Substring(0, 10) : pn;
 
                 string webURL = string.Format(_iisUrl + "?Pn={0}&Pl={1}&Uuid={2}&Hpsa={3}&Viewer={4}&SHVer={5}&OS={6}&Ts={7}&Result={8}&Details={9}&Fb={10}",
-                HttpUtility.UrlEncode(pn), pl, uuid, hpsa, viewerVersion, snHealVersion, osVersion, ts, result, HttpUtility.UrlEncode(details), fb);
+                HttpUtility.UrlEncode(pn), pl, uuid, hpsa, viewerVersion, snHealVersion, osVersion, ts, result, HttpUtility.UrlEncode(details), feedbackOption);
 
                 if (DebugLog.IsDebug)
                 {

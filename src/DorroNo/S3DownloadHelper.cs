@@ -694,15 +694,12 @@ namespace DorroNo
                     }
                 }
 
-                String Result = _result;
-
                 String ErrorText = _errorText.Length > 200 ? _errorText.Substring(0, 200) : _errorText;
                 string Time = HtmlLoadEnd == DateTime.MinValue ? "" : ((int)(HtmlLoadEnd - NavigateStartTime).TotalMilliseconds).ToString();
-                string DNSTime_1 = _DNSTime.ToString();
 
                 reportContent = string.Format("?Pn={0}&Pl={1}&Pg={2}&Cc={3}&Lc={4}&Uuid={5}&Hpsa={6}&Viewer={7}&OS={8}&Name={9}&Result={10}&Time={11}&DNSTime={12}&Attempt={13}",
                     HttpUtility.UrlEncode(Pn), HttpUtility.UrlEncode(Pl), HttpUtility.UrlEncode(Pg), HttpUtility.UrlEncode(Cc), HttpUtility.UrlEncode(Lc), HttpUtility.UrlEncode(Uuid),
-                    HttpUtility.UrlEncode(Hpsa), HttpUtility.UrlEncode(Viewer), HttpUtility.UrlEncode(OS), HttpUtility.UrlEncode(Name), HttpUtility.UrlEncode(Result), Time, DNSTime_1, Attempt.ToString());
+                    HttpUtility.UrlEncode(Hpsa), HttpUtility.UrlEncode(Viewer), HttpUtility.UrlEncode(OS), HttpUtility.UrlEncode(Name), HttpUtility.UrlEncode(_result), Time, _DNSTime.ToString(), Attempt.ToString());
 
                 if (!string.IsNullOrEmpty(ErrorText))
                 {
