@@ -53,14 +53,13 @@ namespace DorroNo
                 }
                 return stringWriter.ToString();
             }
-            return sXMLData.ToString();
+            return sXMLData;
         }
 
 
         private string ProcessMAMLXML(string Inxml, string sXMLName)
         {
-            XDocument xdoc = new XDocument();
-            xdoc = XDocument.Parse(Inxml);
+            XDocument xdoc = XDocument.Parse(Inxml);
 
             XElement navroot = xdoc.Element("faq");
             if (navroot != null)
@@ -103,7 +102,7 @@ namespace DorroNo
             value = 0;
             foreach (var elem in xdoc.Descendants("shellExecuteLink"))
             {
-                string sPath = elem.Element("command").Value.ToString();
+                string sPath = elem.Element("command").Value;
                 string sFullPath = string.Empty;
                 string[] arrPath = sPath.Split(' ');
                 if (arrPath.Length > 0)

@@ -85,11 +85,11 @@ namespace DorroNo
                     string dezideId = (string)App.Current.Properties["guideID"];
                     if (!string.IsNullOrEmpty(dezideId))
                     {
-                        var hDashIndex = dezideId.LastIndexOf('/');
-                        if (hDashIndex >= 0 
+                        var slashIndex = dezideId.LastIndexOf('/');
+                        if (slashIndex >= 0 
                             && dezideId.EndsWith(".net"))
                         {
-                            dezideId = dezideId.Substring(hDashIndex + 1); // removing previx
+                            dezideId = dezideId.Substring(slashIndex + 1); // removing previx
                             dezideId = dezideId.Substring(0, dezideId.Length - 4); // removing sufix
                         }
                     }

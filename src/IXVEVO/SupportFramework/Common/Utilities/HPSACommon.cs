@@ -55,7 +55,7 @@ namespace IXVEVO.SupportFramework.Common.Utilities
                 {
                     string strVersionNumber = subRegKey != null ? (string)subRegKey.GetValue("Version", defaultVersionNumber) : defaultVersionNumber;
 
-                    m_IsHPSA9OrHigher = new Version(strVersionNumber) >= new Version("9.0.0.0"); ;
+                    m_IsHPSA9OrHigher = new Version(strVersionNumber) >= new Version("9.0.0.0");
                     m_IsHPSA8 = !m_IsHPSA9OrHigher && new Version(strVersionNumber) >= new Version("8.0.0.0");
                 }
 
