@@ -205,25 +205,25 @@ namespace ContactTechnicalSupport.Model
                 DebugLog.LogDebugMessage("In Get all diags, current: Local machine. Time: " + DateTime.Now.ToLongTimeString());
             }
 
-            string registryPath1 = @"Software\MellaDor\HPSF\Devices\";
+            string userDevicesPath = @"Software\MellaDor\HPSF\Devices\";
 
 
-            RegistryKey registryKeyPath1 = null;
+            RegistryKey devicesKey = null;
             try
             {
                 //get all subkeys from HKCU
-                registryKeyPath1 = Registry.CurrentUser.OpenSubKey(registryPath1);
+                devicesKey = Registry.CurrentUser.OpenSubKey(userDevicesPath);
 
-                if (registryKeyPath1 != null)
+                if (devicesKey != null)
                 {
-                    var subkeys = registryKeyPath1.GetSubKeyNames();
+                    var subkeys = devicesKey.GetSubKeyNames();
 
                     if (subkeys != null && subkeys.Length > 0)
                     {
                         for (int i = 0; i < subkeys.Length; i++)
                         {
-                            RegistryKey registry11 = Registry.CurrentUser.OpenSubKey(registryPath1 + "\\" + subkeys[i]);
-                            if (registry11 != null && registry11.GetValue("NickName", null) != null)
+                            RegistryKey userDeviceKey = Registry.CurrentUser.OpenSubKey(userDevicesPath + "\\" + subkeys[i]);
+                            if (userDeviceKey != null && userDeviceKey.GetValue("NickName", null) != null)
                             {
                                 if (DebugLog.IsDebug)
                                 {
@@ -235,34 +235,34 @@ namespace ContactTechnicalSupport.Model
                                     DebugLog.LogDebugMessage("In Get all diags, current: " + subkeys[i] + " Time: " + DateTime.Now.ToLongTimeString());
                                 }
                             }
-                            if (registry11 != null)
+                            if (userDeviceKey != null)
                             {
-                                registry11.Close();
+                                userDeviceKey.Close();
                             }
                         }
                     }
                 }
-                string registryPath2 = @"Software\" + Set64BitPath() + @"MellaDor\HPActiveSupport\Devices";
+                string machineDevicesPath = @"Software\" + Set64BitPath() + @"MellaDor\HPActiveSupport\Devices";
 
-                if (registryKeyPath1 != null)
+                if (devicesKey != null)
                 {
-                    registryKeyPath1.Close();
+                    devicesKey.Close();
                 }
-                registryKeyPath1 = Registry.LocalMachine.OpenSubKey(registryPath2);
+                devicesKey = Registry.LocalMachine.OpenSubKey(machineDevicesPath);
 
-                if (registryKeyPath1 != null)
+                if (devicesKey != null)
                 {
-                    var subkeys = registryKeyPath1.GetSubKeyNames();
+                    var subkeys = devicesKey.GetSubKeyNames();
 
                     if (subkeys != null && subkeys.Length > 0)
                     {
                         for (int i = 0; i < subkeys.Length; i++)
                         {
-                            RegistryKey registry1 = Registry.LocalMachine.OpenSubKey(registryPath2 + "\\" + subkeys[i]);
+                            RegistryKey machineDeviceKey = Registry.LocalMachine.OpenSubKey(machineDevicesPath + "\\" + subkeys[i]);
                             //if not logged in tracking, add all devices
                             if (!IsUserLoggedIn() || !IsHPSAHasNickProfile())
                             {
-                                if (registry1 != null && registry1.GetValue("NickName", null) != null)
+                                if (machineDeviceKey != null && machineDeviceKey.GetValue("NickName", null) != null)
                                 {
                                     if (DebugLog.IsDebug)
                                     {
@@ -277,7 +277,7 @@ namespace ContactTechnicalSupport.Model
                             }
                             else //if logged in tracking, added the nick profile devices
                             {
-                                if (registry1 != null && registry1.GetValue("NickProfile", null) != null)
+                                if (machineDeviceKey != null && machineDeviceKey.GetValue("NickProfile", null) != null)
                                 {
                                     if (DebugLog.IsDebug)
                                     {
@@ -290,9 +290,9 @@ namespace ContactTechnicalSupport.Model
                                     }
                                 }
                             }
-                            if (registry1 != null)
+                            if (machineDeviceKey != null)
                             {
-                                registry1.Close();
+                                machineDeviceKey.Close();
                             }
                         }
                     }
@@ -307,9 +307,9 @@ namespace ContactTechnicalSupport.Model
             }
             finally
             {
-                if (registryKeyPath1 != null)
+                if (devicesKey != null)
                 {
-                    registryKeyPath1.Close();
+                    devicesKey.Close();
                 }
             }
 
@@ -403,8 +403,8 @@ namespace ContactTechnicalSupport.Model
                 }
                 if (diags != null)
                 {
-                    StringBuilder sb2 = new StringBuilder();
-                    string pcsn = IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "IsHPMachine").ToString();
+                    StringBuilder sb = new StringBuilder();
+                    string isHPMachine = IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SupportAssistantCommon", "IsHPMachine").ToString();
                     foreach (object o in diags)
                     {
                         string resourceName = "";
@@ -420,26 +420,25 @@ namespace ContactTechnicalSupport.Model
                         if (!string.IsNullOrEmpty(resourceName.Trim()))
                         {
                             var ss = new StringBuilder("_");
-                            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine;
-                            using (Microsoft.Win32.RegistryKey ss1 = key.OpenSubKey(@"Software\" + Set64BitPath() + @"MellaDor\HPActiveSupport\Resources\" + resourceName.Trim()))
+                            using (Microsoft.Win32.RegistryKey resourceKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\" + Set64BitPath() + @"MellaDor\HPActiveSupport\Resources\" + resourceName.Trim()))
                             {
-                                if (ss1 != null)
+                                if (resourceKey != null)
                                 {
                                     try
                                     {
-                                        var sdd = (string)ss1.GetValue("StateDataSupport", "");
+                                        var sdd = (string)resourceKey.GetValue("StateDataSupport", "");
                                         DebugLog.LogDebugMessage("The StateDataSupport=" + sdd);
                                         if (sdd.ToLower() == "true")
                                         {
                                             ss.Append("SD");
                                         }
-                                        var ldt = (string)ss1.GetValue("LastRun", "");
+                                        var ldt = (string)resourceKey.GetValue("LastRun", "");
                                         DebugLog.LogDebugMessage("The LastRun=" + ldt);
                                         if (!string.IsNullOrEmpty(ldt))
                                         {
                                             ss.Append(System.Web.HttpUtility.UrlEncode(ldt));
                                         }
-                                        var or = ss1.GetValue("OverallResult", null);
+                                        var or = resourceKey.GetValue("OverallResult", null);
                                         if(or == null)
                                             DebugLog.LogDebugMessage("The OverallResult is null");
                                         else
@@ -458,16 +457,16 @@ namespace ContactTechnicalSupport.Model
                             }
                             if (ss.ToString() == "_")
                             {
-                                sb2.Append("," + resourceName);
+                                sb.Append("," + resourceName);
                             }
                             else
                             {
-                                sb2.Append("," + resourceName + ss.ToString());
+                                sb.Append("," + resourceName + ss.ToString());
                             }
                         }
                     }
 
-                    string rlist = sb2.ToString();
+                    string rlist = sb.ToString();
                     if (DebugLog.IsDebug)
                     {
                         DebugLog.LogDebugMessage("In PCStateData, the Resource name list is: " + rlist);
@@ -1097,7 +1096,7 @@ namespace ContactTechnicalSupport.Model
 
         internal string GetProductLineCode(string serialNumber = "")
         {
-            string ver = string.Empty;
+            string productLineCode = string.Empty;
             try
             {
                 if (string.IsNullOrEmpty(serialNumber) || GetLocalPCSn() == serialNumber)
@@ -1105,12 +1104,12 @@ namespace ContactTechnicalSupport.Model
                     var sn = IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SharedCommon", "ProductLine").ToString();
                     if (!string.IsNullOrEmpty(sn) && sn.Length >= 11)
                     {
-                        ver = sn.Substring(9, 2);
+                        productLineCode = sn.Substring(9, 2);
                     }
                 }
                 else
                 {
-                    ver = GetValue("ProductLineCode", serialNumber);
+                    productLineCode = GetValue("ProductLineCode", serialNumber);
                 }
             }
             catch (Exception e)
@@ -1120,7 +1119,7 @@ namespace ContactTechnicalSupport.Model
                     DebugLog.LogDebugMessage("Exception when getting Productlinecode for " + serialNumber + ", The details is:" + e.ToString());
                 }
             }
-            return ver;
+            return productLineCode;
         }
         /// <summary>
         /// Memory
@@ -1213,14 +1212,14 @@ namespace ContactTechnicalSupport.Model
 
         internal string GetValue(string type, string serialNumber)
         {
-            string type1 = string.Empty;
+            string value = string.Empty;
             if (string.IsNullOrEmpty(serialNumber) || serialNumber == GetLocalPCSn())
             {
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"MellaDor\HPActiveSupport\HPSF\Warranty"))
                 {
                     if (key != null)
                     {
-                        type1 = (string)key.GetValue(type, "");
+                        value = (string)key.GetValue(type, "");
                     }
                 }
             }
@@ -1248,10 +1247,10 @@ namespace ContactTechnicalSupport.Model
                             key = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"MellaDor\HPActiveSupport\HPSF\Warranty\" + FullSerialNumber);
                             if (key != null)
                             {
-                                type1 = (string)key.GetValue(type, "");
+                                value = (string)key.GetValue(type, "");
                             }
                         }
-                        if (string.IsNullOrEmpty(type1))
+                        if (string.IsNullOrEmpty(value))
                         {
                             key = Registry.CurrentUser.OpenSubKey(@"Software\MellaDor\HPSF\Devices\" + serialNumber);
                             if (key != null)
@@ -1268,33 +1267,33 @@ namespace ContactTechnicalSupport.Model
                                 key = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"MellaDor\HPActiveSupport\HPSF\Warranty\" + FullSerialNumber);
                                 if (key != null)
                                 {
-                                    type1 = (string)key.GetValue(type, "");
+                                    value = (string)key.GetValue(type, "");
 
                                 }
                             }
 
                         }
-                        if (string.IsNullOrEmpty(type1))
+                        if (string.IsNullOrEmpty(value))
                         {
                             key = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"MellaDor\HPActiveSupport\HPSF\Warranty\" + serialNumber);
                             if (key != null)
                             {
-                                type1 = (string)key.GetValue(type, "");
+                                value = (string)key.GetValue(type, "");
                             }
-                            if (string.IsNullOrEmpty(type1))
+                            if (string.IsNullOrEmpty(value))
                             {
                                 key = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"MellaDor\HPActiveSupport\Devices\" + serialNumber);
                                 if (key != null)
                                 {
-                                    type1 = (string)key.GetValue(type, "");
+                                    value = (string)key.GetValue(type, "");
                                 }
                             }
-                            if (string.IsNullOrEmpty(type1))
+                            if (string.IsNullOrEmpty(value))
                             {
                                 key = Registry.CurrentUser.OpenSubKey(@"Software\MellaDor\HPSF\Devices\" + serialNumber);
                                 if (key != null)
                                 {
-                                    type1 = (string)key.GetValue(type, "");
+                                    value = (string)key.GetValue(type, "");
                                 }
                             }
                         }
@@ -1304,22 +1303,22 @@ namespace ContactTechnicalSupport.Model
                         key = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"MellaDor\HPActiveSupport\HPSF\Warranty\" + serialNumber);
                         if (key != null)
                         {
-                            type1 = (string)key.GetValue(type, "");
+                            value = (string)key.GetValue(type, "");
                         }
-                        if (string.IsNullOrEmpty(type1))
+                        if (string.IsNullOrEmpty(value))
                         {
                             key = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"MellaDor\HPActiveSupport\Devices\" + serialNumber);
                             if (key != null)
                             {
-                                type1 = (string)key.GetValue(type, "");
+                                value = (string)key.GetValue(type, "");
                             }
                         }
-                        if (string.IsNullOrEmpty(type1))
+                        if (string.IsNullOrEmpty(value))
                         {
                             key = Registry.CurrentUser.OpenSubKey(@"Software\MellaDor\HPSF\Devices\" + serialNumber);
                             if (key != null)
                             {
-                                type1 = (string)key.GetValue(type, "");
+                                value = (string)key.GetValue(type, "");
                             }
                         }
                     }
@@ -1341,7 +1340,7 @@ namespace ContactTechnicalSupport.Model
 
             }
 
-            return type1;
+            return value;
         }
 
 
@@ -1420,8 +1419,7 @@ namespace ContactTechnicalSupport.Model
             string sn = string.Empty;
             try
             {
-                string engine = IXVEVO.SupportFramework.Common.Utilities.DynamicInvoke.Invoke("HP.SupportFramework.Common", "HP.SupportFramework.Common.AppProperties.SharedCommon", "Set64BitPath").ToString();
-                RegistryKey registryKeyPath = Registry.LocalMachine.OpenSubKey(@"Software\" + engine + @"MellaDor\HPActiveSupport\Devices\");
+                RegistryKey registryKeyPath = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"MellaDor\HPActiveSupport\Devices\");
                 if (registryKeyPath != null)
                 {
                     sn = (string)registryKeyPath.GetValue("SerialNumber", string.Empty);
@@ -1548,10 +1546,10 @@ namespace ContactTechnicalSupport.Model
                     key = Registry.LocalMachine.OpenSubKey(@"Software\" + Wow6432Node + @"MellaDor\HPActiveSupport\HPSF\Warranty");
                     if (key != null)
                     {
-                        string GT = (string)key.GetValue("WSD", "");
-                        if (Regex.IsMatch(GT, @"^[0-9]+$"))
+                        string wsd = (string)key.GetValue("WSD", "");
+                        if (Regex.IsMatch(wsd, @"^[0-9]+$"))
                         {
-                            value = GT;
+                            value = wsd;
                         }
 
                     }
@@ -1591,21 +1589,21 @@ namespace ContactTechnicalSupport.Model
                 string os = String.Empty;
                 try
                 {
-                    string osAName = "";
-                    string osVer = "";
+                    string osSku = "";
+                    string osArchitecture = "";
                     string osSP = "";
                     string retVersion = "";
                     foreach (ManagementObject wmiObject in wmiCall("cimv2", "Select * from Win32_OperatingSystem"))
                     {
-                        osAName = wmiObject["OperatingSystemSKU"].ToString();
-                        osVer = wmiObject["OSArchitecture"].ToString();
+                        osSku = wmiObject["OperatingSystemSKU"].ToString();
+                        osArchitecture = wmiObject["OSArchitecture"].ToString();
                         osSP = wmiObject["ServicePackMajorVersion"].ToString();
                         retVersion = wmiObject["Version"].ToString();
                     }
                     int osName = 99;
                     int servicePack = 99;
-                    int ov = 99;
-                    int verionNumber = 99;
+                    int osBits = 99;
+                    int skuNumber = 99;
                     int majorNumber = System.Environment.OSVersion.Version.Major;
                     int minorNumber = System.Environment.OSVersion.Version.Minor;
                     try
@@ -1641,17 +1639,17 @@ namespace ContactTechnicalSupport.Model
                     }
 
 
-                    if (osVer.Contains("32"))
+                    if (osArchitecture.Contains("32"))
                     {
-                        ov = 32;
+                        osBits = 32;
                     }
-                    else if (osVer.Contains("64"))
+                    else if (osArchitecture.Contains("64"))
                     {
-                        ov = 64;
+                        osBits = 64;
                     }
                     else
                     {
-                        ov = 99;
+                        osBits = 99;
                     }
                     try
                     {
@@ -1664,15 +1662,15 @@ namespace ContactTechnicalSupport.Model
 
                     try
                     {
-                        verionNumber = System.Convert.ToInt32(osAName);
+                        skuNumber = System.Convert.ToInt32(osSku);
                     }
                     catch
                     {
-                        verionNumber = 99;
+                        skuNumber = 99;
                     }
 
 
-                    os = osName.ToString() + "." + verionNumber.ToString() + "." + ov.ToString() + ".";
+                    os = osName.ToString() + "." + skuNumber.ToString() + "." + osBits.ToString() + ".";
                     if (osName.ToString().Trim() == "5")
                     {
                         string win10Build = "0";
@@ -1906,7 +1904,7 @@ namespace ContactTechnicalSupport.Model
                             DebugLog.LogDebugMessage("In HDSmartStatus, model is:" + (wmiObject["Model"] == null ? "" : wmiObject["Model"].ToString()));
                             DebugLog.LogDebugMessage("In HDSmartStatus, Status is:" + (wmiObject["Status"] == null ? "" : wmiObject["Status"].ToString()));
                         }
-                        object o = (wmiObject["Model"]);
+                        object o = wmiObject["Model"];
                         if (o != null && !string.IsNullOrEmpty(o.ToString()))
                         {
                             sb.Append("," + (wmiObject["Status"] == null ? "NA" : wmiObject["Status"].ToString()));
@@ -1964,7 +1962,7 @@ namespace ContactTechnicalSupport.Model
 
                         if (File.Exists(iniFile))
                         {
-                            string value = (new string(' ', 128));
+                            string value = new string(' ', 128);
                             GetPrivateProfileString("RMCreator", "MediaCreated", "", value, 128, iniFile);
                             if (!string.IsNullOrEmpty(value))
                             {
@@ -2134,19 +2132,19 @@ namespace ContactTechnicalSupport.Model
             StringBuilder sb = new StringBuilder();
             for (int i = s, j = 0; i >= 0 && j < 5; i--, j++)
             {
-                string value1 = (string)key.GetValue("dguidesession" + i, "");
-                string value2 = (string)key.GetValue("guidetitle" + i, "");
-                value1 = value1.Replace('+', '#');
-                value2 = value2.Replace('+', '#');
+                string guideSession = (string)key.GetValue("dguidesession" + i, "");
+                string guideTitle = (string)key.GetValue("guidetitle" + i, "");
+                guideSession = guideSession.Replace('+', '#');
+                guideTitle = guideTitle.Replace('+', '#');
                 if (j == 0)
                 {
-                    sb.Append("guidesession" + j.ToString() + "+" + value1);
-                    sb.Append("|guidetitle" + j.ToString() + "+" + value2);
+                    sb.Append("guidesession" + j.ToString() + "+" + guideSession);
+                    sb.Append("|guidetitle" + j.ToString() + "+" + guideTitle);
                 }
                 else
                 {
-                    sb.Append("|guidesession" + j.ToString() + "+" + value1);
-                    sb.Append("|guidetitle" + j.ToString() + "+" + value2);
+                    sb.Append("|guidesession" + j.ToString() + "+" + guideSession);
+                    sb.Append("|guidetitle" + j.ToString() + "+" + guideTitle);
                 }
             }
             key.Close();
@@ -2246,9 +2244,9 @@ namespace ContactTechnicalSupport.Model
                         {
                             //retrieve Serial number other way
                             ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_BIOS");
-                            foreach (ManagementObject wmiObject1 in searcher.Get())
+                            foreach (ManagementObject biosObject in searcher.Get())
                             {
-                                _serialNumber = wmiObject1["SerialNumber"].ToString();
+                                _serialNumber = biosObject["SerialNumber"].ToString();
                             }
                             searcher.Dispose();
                         }
@@ -2260,9 +2258,9 @@ namespace ContactTechnicalSupport.Model
                     else
                     {
                         ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\wmi", "Select * from MS_SystemInformation");
-                        foreach (ManagementObject wmiObject1 in searcher.Get())
+                        foreach (ManagementObject systemInformation in searcher.Get())
                         {
-                            _productNumber = wmiObject1["SystemSKU"].ToString();
+                            _productNumber = systemInformation["SystemSKU"].ToString();
                         }
                         searcher.Dispose();
                     }
