@@ -588,23 +588,23 @@ namespace DorroNo
                     System.Windows.Forms.HtmlElement element = currentDoc.GetElementById("HPSFCustom_Welcome");
                     if (element != null)
                     {
-                        RegistryKey keyW;
+                        RegistryKey welcomeKey;
                         if (IXVEVO.SupportFramework.Common.Utilities.HPSACommon.IsHPSA9OrHigher)
                         {
-                            keyW = Registry.CurrentUser.OpenSubKey("Software\\HP\\HPSF\\" + resName);
+                            welcomeKey = Registry.CurrentUser.OpenSubKey("Software\\HP\\HPSF\\" + resName);
                         }
                         else
                         {
-                            keyW = Registry.CurrentUser.OpenSubKey("Software\\MellaDor\\HPSF\\" + resName);
+                            welcomeKey = Registry.CurrentUser.OpenSubKey("Software\\MellaDor\\HPSF\\" + resName);
                         }
 
-                        if (keyW != null)
+                        if (welcomeKey != null)
                         {
-                            string strByteW = (string)keyW.GetValue("welcome", "");
-                            keyW.Close();
-                            if (String.Compare(strByteW, "True", true) == 0)
+                            string welcome = (string)welcomeKey.GetValue("welcome", "");
+                            welcomeKey.Close();
+                            if (String.Compare(welcome, "True", true) == 0)
                             {
-                                element.SetAttribute("checked", strByteW);
+                                element.SetAttribute("checked", welcome);
                             }
                         }
                         else

@@ -541,14 +541,14 @@ namespace DorroNo
                     baseKey.Close();
                     if (String.Compare(telemetryOptin, "0") == 0)
                     {
-                        RegistryKey timeData = Registry.LocalMachine.OpenSubKey(@"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\HPHC");
-                        String timeTemp = "";
-                        if (timeData != null)
+                        RegistryKey hphcKey = Registry.LocalMachine.OpenSubKey(@"Software\" + SharedCommon.Set64BitPath() + @"MellaDor\HPActiveSupport\HPHC");
+                        String install = "";
+                        if (hphcKey != null)
                         {
-                            timeTemp = timeData.GetValue("Install", "").ToString();
-                            timeData.Close();
+                            install = hphcKey.GetValue("Install", "").ToString();
+                            hphcKey.Close();
                         }
-                        if (timeTemp != "1" && timeTemp != "2" && timeTemp != "3")
+                        if (install != "1" && install != "2" && install != "3")
                         {
                             return;
                         }
