@@ -1461,7 +1461,6 @@ namespace ContactTechnicalSupport.Model
                     if (key != null)
                     {
                         oid = (string)key.GetValue("ProductNameOid", "");
-                        key.Close();
                         if (!string.IsNullOrEmpty(oid) && Regex.IsMatch(oid, @"^[0-9]+$"))
                         {
                             return oid;

@@ -64,6 +64,14 @@ namespace IXVEVO.SupportFramework.Common.Security
         }
 
         /// <summary>
+        /// The fields of the certificate's subject in lower case, one an entry, so that text inside one field's value can't pass for another field
+        /// </summary>
+        private static string[] SubjectFields(X509Certificate x509Cert)
+        {
+            return new X509Certificate2(x509Cert).SubjectName.Decode(X500DistinguishedNameFlags.UseNewLines).ToLowerInvariant().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        /// <summary>
         /// Verify a file has embedded digital signature and IXVEVO certificates
         /// </summary>
         public static bool VerifyHPSignature(string fileName)
@@ -95,8 +103,7 @@ namespace IXVEVO.SupportFramework.Common.Security
                         DebugLog.LogDebugMessage("sCert: " + sCert);
                     }
 
-                    // compare whole fields of the subject (one per line), so that text inside one field's value can't pass for another field
-                    string[] fields = new X509Certificate2(x509Cert).SubjectName.Decode(X500DistinguishedNameFlags.UseNewLines).ToLowerInvariant().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] fields = SubjectFields(x509Cert);
                     if (fields.Any(f => f.StartsWith("o=velvito-calmelix"))
                         || fields.Any(f => f.StartsWith("cn=velvito calmelix"))
                         || ((fields.Contains("o=hp inc.") && fields.Contains("cn=hp inc."))
@@ -159,8 +166,7 @@ namespace IXVEVO.SupportFramework.Common.Security
                         DebugLog.LogDebugMessage("sCert: " + sCert);
                     }
 
-                    // compare whole fields of the subject (one per line), so that text inside one field's value can't pass for another field
-                    string[] fields = new X509Certificate2(x509Cert).SubjectName.Decode(X500DistinguishedNameFlags.UseNewLines).ToLowerInvariant().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] fields = SubjectFields(x509Cert);
                     if (fields.Any(f => f.StartsWith("o=velvito-calmelix"))
                         || fields.Any(f => f.StartsWith("cn=velvito calmelix"))
                         || ((fields.Contains("o=hp inc.") && fields.Contains("cn=hp inc."))
